@@ -43,8 +43,8 @@ namespace Tools.CQ.LI.Controls
 
         public LogKeyViewer()
         {
-            InitializeComponent();
             ViewModel = new LogViewerViewModel();
+            InitializeComponent();
             // Starts at 200 ms but does not run until a collection is set.
             _refreshTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(200), DispatcherPriority.Background, OnTimerTick, Dispatcher);
             Unloaded += OnUnloaded;
@@ -162,6 +162,8 @@ namespace Tools.CQ.LI.Controls
         {
             // Finds the key when the drop-down closes.
             ViewModel.FindKey();
+            if (ViewModel.SelectedEntry != null)
+                logDataGrid.ScrollIntoView(ViewModel.SelectedEntry);
         }
     }
 }

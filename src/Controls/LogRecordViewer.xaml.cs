@@ -43,8 +43,8 @@ namespace Tools.CQ.LI.Controls
 
         public LogRecordViewer()
         {
-            InitializeComponent();
             ViewModel = new LogRecordViewerViewModel();
+            InitializeComponent();
             // Starts at 200 ms but does not run until a collection is set.
             _refreshTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(200), DispatcherPriority.Background, OnTimerTick, Dispatcher);
             Unloaded += OnUnloaded;

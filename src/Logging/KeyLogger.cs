@@ -87,7 +87,15 @@ namespace Tools.CQ.LI.Logging
         public void Flush()
         {
             if (_disposed) return;
+            FlushBuffer();
+        }
 
+        /// <summary>
+        /// Hands the buffered records to the outputs; Dispose calls it directly, once _disposed
+        /// is set.
+        /// </summary>
+        private void FlushBuffer()
+        {
             List<LogRecord> batch;
             // Draining and clearing under one lock means a later repeat starts a new record
             // instead of changing one being written.
@@ -148,7 +156,7 @@ namespace Tools.CQ.LI.Logging
             _timer.Change(Timeout.Infinite, Timeout.Infinite);
             try
             {
-                Flush();
+                FlushBuffer();
             }
             catch (Exception ex)
             {
