@@ -54,8 +54,12 @@ namespace Tools.CQ.LI.Controls
                     var container = ItemContainerGenerator.ContainerFromItem(_anchorItem) as ListViewItem;
                     if (container == null) return;
                     var pos = container.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
-                    // Adding the item's offset from the top scrolls it back to the top edge.
-                    _scrollViewer.ScrollToVerticalOffset(_scrollViewer.VerticalOffset + pos.Y);
+                    // Scrolling by items, the offset counts items, so the item's index puts it at the
+                    // top edge; scrolling by pixels, adding its offset from the top does.
+                    _scrollViewer.ScrollToVerticalOffset(
+                        _scrollViewer.CanContentScroll && VirtualizingPanel.GetScrollUnit(this) == ScrollUnit.Item
+                            ? Items.IndexOf(_anchorItem)
+                            : _scrollViewer.VerticalOffset + pos.Y);
                 }), System.Windows.Threading.DispatcherPriority.Loaded);
             }), System.Windows.Threading.DispatcherPriority.Render);
         }

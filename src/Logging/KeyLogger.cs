@@ -31,6 +31,11 @@ namespace Tools.CQ.LI.Logging
         /// from its record.
         /// </summary>
         private readonly object _pendingLock = new object();
+        /// <summary>
+        /// Lets one flush at a time drain and write, so two flushes never append to the same file
+        /// at once and batches reach the outputs in order.
+        /// </summary>
+        private readonly object _flushLock = new object();
         private readonly LogLevel _minLevel;
         private readonly int _flushIntervalMs;
         private readonly int _flushCount;
@@ -96,41 +101,44 @@ namespace Tools.CQ.LI.Logging
         /// </summary>
         private void FlushBuffer()
         {
-            List<LogRecord> batch;
-            // Draining and clearing under one lock means a later repeat starts a new record
-            // instead of changing one being written.
-            lock (_pendingLock)
+            lock (_flushLock)
             {
-                batch = new List<LogRecord>();
-                while (_buffer.TryDequeue(out var record))
-                    batch.Add(record);
-                _pending.Clear();
-                Interlocked.Exchange(ref _bufferedCount, 0);
-            }
+                List<LogRecord> batch;
+                // Draining and clearing under one lock means a later repeat starts a new record
+                // instead of changing one being written.
+                lock (_pendingLock)
+                {
+                    batch = new List<LogRecord>();
+                    while (_buffer.TryDequeue(out var record))
+                        batch.Add(record);
+                    _pending.Clear();
+                    Interlocked.Exchange(ref _bufferedCount, 0);
+                }
 
-            if (batch.Count == 0) return;
+                if (batch.Count == 0) return;
 
-            // Writes happen outside the lock so slow outputs do not block logging threads; a
-            // failing record is reported and the rest go on.
-            foreach (var record in batch)
-            {
+                // Writes happen outside the pending lock so slow outputs do not block logging
+                // threads; a failing record is reported and the rest go on.
+                foreach (var record in batch)
+                {
+                    try
+                    {
+                        _output.Write(record);
+                    }
+                    catch (Exception ex)
+                    {
+                        SelfLog.Write($"[KeyLogger] 写入输出失败 Key={record.Key}", ex);
+                    }
+                }
+
                 try
                 {
-                    _output.Write(record);
+                    _output.Flush();
                 }
                 catch (Exception ex)
                 {
-                    SelfLog.Write($"[KeyLogger] 写入输出失败 Key={record.Key}", ex);
+                    SelfLog.Write($"[KeyLogger] Flush 输出失败", ex);
                 }
-            }
-
-            try
-            {
-                _output.Flush();
-            }
-            catch (Exception ex)
-            {
-                SelfLog.Write($"[KeyLogger] Flush 输出失败", ex);
             }
         }
 

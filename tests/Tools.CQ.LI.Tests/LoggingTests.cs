@@ -26,6 +26,20 @@ namespace Tools.CQ.LI.Tests
             var net = File.ReadAllLines(Path.Combine(day, "Net.log"));
             Assert.Matches(@"^\d\d:\d\d:\d\d\.\d{3}\|Net\|Info\|up \[Repeat:2, Last:\d\d:\d\d:\d\d\.\d{3}\]$", Assert.Single(net));
             Assert.EndsWith("|Disk|Error|full", Assert.Single(File.ReadAllLines(Path.Combine(day, "Disk.log"))));
+
+            // Flushes on several logging threads at once append to the same key's file.
+            var busy = new LogPipeline().WriteTo.File(root).SetFlushCount(1).Build();
+            var threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    busy.Log("Busy", $"{t}-{i}");
+                }
+            })).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+            busy.Dispose();
+            Assert.Equal(1600, File.ReadAllLines(Path.Combine(day, "Busy.log")).Length);
         }
 
         [Fact]
