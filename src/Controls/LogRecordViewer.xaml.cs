@@ -121,8 +121,8 @@ namespace Tools.CQ.LI.Controls
 
         private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is DataGrid listView)
-                ViewModel.SelectedEntry = listView.SelectedItem as LogRecordViewModel;
+            if (sender is DataGrid dataGrid)
+                ViewModel.SelectedEntry = dataGrid.SelectedItem as LogRecordViewModel;
         }
 
         private static T? FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
